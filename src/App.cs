@@ -261,10 +261,10 @@ namespace DraroNia
                 {
                     // FileMode.Create truncates any existing empty entry before the copy.
                     using (IsolatedStorageFileStream cStream = new IsolatedStorageFileStream(fileName,
-                        FileMode.Create, FileAccess.Write, isolatedStorageMachineFile))
+                        FileMode.Create, System.IO.FileAccess.Write, isolatedStorageMachineFile))
                     {
                         using (FileStream fs = new FileStream(ExePath + @"Resources\" + fileName, FileMode.Open,
-                        FileAccess.Read))
+                        System.IO.FileAccess.Read))
                         {
                             fs.Position = 0;
                             byte[] tempBytes = new byte[4096];
@@ -288,10 +288,10 @@ namespace DraroNia
                 try
                 {
                     using (var fs = new FileStream(ExePath + @"Resources\" + fileName,
-                        FileMode.Create, FileAccess.Write))
+                        FileMode.Create, System.IO.FileAccess.Write))
                     {
                         using (IsolatedStorageFileStream cStream = new IsolatedStorageFileStream(fileName,
-                            FileMode.Open, FileAccess.Read, isolatedStorageMachineFile))
+                            FileMode.Open, System.IO.FileAccess.Read, isolatedStorageMachineFile))
                         {
                             cStream.Position = 0;
                             byte[] tempBytes = new byte[4096];

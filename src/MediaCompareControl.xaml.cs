@@ -114,6 +114,7 @@ namespace DraroNia
 
                         this.CinemaOriginalMedia.Play();
                         this.CinameEffectMedia.Play();
+                        this.replay.Start();
                     }
                     else
                     {

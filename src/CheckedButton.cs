@@ -31,8 +31,11 @@ namespace DraroNia
         public static readonly DependencyProperty FocusedBrushProperty = DependencyProperty.Register("FocusedBrush", typeof(ImageBrush), typeof(CheckedButton));
         /// <summary>
         /// 获取或设置鼠标是否选择。
+        /// Markup, bindings and styles set the value without the wrapper, so the change is handled in
+        /// the property's callback.
         /// </summary>
-        public static readonly DependencyProperty IsSelectedProperty = DependencyProperty.Register("IsSelected", typeof(Boolean), typeof(CheckedButton));
+        public static readonly DependencyProperty IsSelectedProperty = DependencyProperty.Register("IsSelected", typeof(Boolean), typeof(CheckedButton),
+            new PropertyMetadata(false, (d, e) => (d as CheckedButton).OnIsSelectedChanged((bool)e.NewValue)));
         /// <summary>
         /// 初始化 <see cref="CheckedButton"/> 类的新实例。
         /// </summary>
@@ -103,38 +106,43 @@ namespace DraroNia
         {
             get
             {
-                // The property is registered without metadata, so an unset value reads as false
-                // and the cast cannot meet null.
+                // The property's default is false, so the cast cannot meet null.
                 return ((bool)(this.GetValue(IsSelectedProperty)));
             }
             set
             {
                 this.SetValue(IsSelectedProperty, value);
-                // Siblings are cleared only when the direct parent's base type is an abstract
-                // class named Panel, so a parent two levels below Panel does not qualify.
-                if (true == value && null != this.Parent && this.Parent.GetType().BaseType.IsAbstract && this.Parent.GetType().BaseType.Name.Equals("Panel"))
+            }
+        }
+        /// <summary>
+        /// Clears the siblings and swaps the background when IsSelected changes.
+        /// </summary>
+        private void OnIsSelectedChanged(bool value)
+        {
+            // Siblings are cleared only when the direct parent's base type is an abstract
+            // class named Panel, so a parent two levels below Panel does not qualify.
+            if (true == value && null != this.Parent && this.Parent.GetType().BaseType.IsAbstract && this.Parent.GetType().BaseType.Name.Equals("Panel"))
+            {
+                // Each sibling is cleared with false, so its sibling loop never runs and the
+                // recursion stops after one level.
+                foreach (object obj in (this.Parent as Panel).Children)
                 {
-                    // Each sibling is cleared through this same setter with false, so the sibling
-                    // loop never runs again and the recursion stops after one level.
-                    foreach (object obj in (this.Parent as Panel).Children)
+                    if (obj is CheckedButton && obj != this)
                     {
-                        if (obj is CheckedButton && obj != this)
-                        {
-                            (obj as CheckedButton).IsSelected = false;
-                        }
+                        (obj as CheckedButton).IsSelected = false;
                     }
                 }
-                // Backgrounds are compared by brush reference and swapped only from the normal or
-                // focused picture; a hover or pressed picture is left for the mouse handlers to
-                // replace.
-                if (true == value && this.Background == NormalBrush)
-                {
-                    this.Background = FocusedBrush;
-                }
-                if (false == value && this.Background == FocusedBrush)
-                {
-                    this.Background = NormalBrush;
-                }
+            }
+            // Backgrounds are compared by brush reference and swapped only from the normal or
+            // focused picture; a hover or pressed picture is left for the mouse handlers to
+            // replace.
+            if (true == value && this.Background == NormalBrush)
+            {
+                this.Background = FocusedBrush;
+            }
+            if (false == value && this.Background == FocusedBrush)
+            {
+                this.Background = NormalBrush;
             }
         }
         /// <summary>
@@ -251,8 +259,8 @@ namespace DraroNia
         {
             if (e.Key == Key.Space || e.Key == Key.Enter)
             {
-                // The focused picture is set before selecting, so the setter's normal-to-focused
-                // swap does not apply, but siblings are still cleared.
+                // The focused picture is set before selecting, so OnIsSelectedChanged does not swap
+                // it from the normal one, but siblings are still cleared.
                 this.Background = FocusedBrush;
                 IsSelected = true;
             }

@@ -29,7 +29,10 @@ namespace DraroNia
             sliderBrightness.Maximum = 68;
 
             loadUserDefine(false);
-            MainWindow.rampCustom = _rampUser;
+            // Copies the channels, so previews leave the applied ramp unchanged until Apply.
+            _rampUser.Red.CopyTo(MainWindow.rampCustom.Red, 0);
+            _rampUser.Green.CopyTo(MainWindow.rampCustom.Green, 0);
+            _rampUser.Blue.CopyTo(MainWindow.rampCustom.Blue, 0);
 
             buttonRGBAll.Click += new RoutedEventHandler(buttonRGB_Click);
             buttonRGBRed.Click += new RoutedEventHandler(buttonRGB_Click);
@@ -96,8 +99,10 @@ namespace DraroNia
 
         private void buttonApply_Click(object sender, RoutedEventArgs e)
         {
-            MainWindow.rampCustom = _rampUser;
-            // Copies the arrays so later edits do not change the saved values.
+            // Copies the channels and the arrays so later edits do not change the saved ramp and values.
+            _rampUser.Red.CopyTo(MainWindow.rampCustom.Red, 0);
+            _rampUser.Green.CopyTo(MainWindow.rampCustom.Green, 0);
+            _rampUser.Blue.CopyTo(MainWindow.rampCustom.Blue, 0);
             App.customSliderValue = new List<double[]>();
             foreach (double[] sliderValue in _sliderValue)
             {

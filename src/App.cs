@@ -103,15 +103,16 @@ namespace DraroNia
                         {
                             // SaveUserData ends every value with a comma, so a saved line splits
                             // into 17 parts with an empty last one. Only the first 16 are read.
+                            // Values use the invariant culture, whose decimal point is no comma.
                             if (splitedStrings[1].Split(',').Length >= 16)
                             {
                                 String[] elements = splitedStrings[1].Split(',');
                                 for (int i = 0; i < 4; i++)
                                 {
-                                    customSliderValue[i][0] = double.Parse(elements[i * 4]);
-                                    customSliderValue[i][1] = double.Parse(elements[i * 4 + 1]);
-                                    customSliderValue[i][2] = double.Parse(elements[i * 4 + 2]);
-                                    customSliderValue[i][3] = double.Parse(elements[i * 4 + 3]);
+                                    customSliderValue[i][0] = double.Parse(elements[i * 4], CultureInfo.InvariantCulture);
+                                    customSliderValue[i][1] = double.Parse(elements[i * 4 + 1], CultureInfo.InvariantCulture);
+                                    customSliderValue[i][2] = double.Parse(elements[i * 4 + 2], CultureInfo.InvariantCulture);
+                                    customSliderValue[i][3] = double.Parse(elements[i * 4 + 3], CultureInfo.InvariantCulture);
                                 }
                             }
                         }
@@ -158,8 +159,13 @@ namespace DraroNia
                 CheckContentFile("iq0s3cup.mp4");
                 CheckContentFile("s0ulvsku.mp4");
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                // A failed step closes the application as the checks above do, keeping the saved
+                // settings, rather than running it half set up.
+                MessageBox.Show(ex.Message, "Application will be closed", MessageBoxButton.OK, MessageBoxImage.Hand);
+                isDuplicatedShutdown = true;
+                this.Shutdown();
             }
         }
 
@@ -229,6 +235,11 @@ namespace DraroNia
             {
                 isoFlag = false;
             }
+            catch (IsolatedStorageException)
+            {
+                // The isolated store may report a missing file this way.
+                isoFlag = false;
+            }
 
             try
             {
@@ -238,7 +249,8 @@ namespace DraroNia
                 {
                     Directory.CreateDirectory(ExePath + @"Resources\");
                 }
-                using (FileStream fs = new FileStream(ExePath + @"Resources\" + fileName, FileMode.Open))
+                // Read access alone, so a write-protected program folder can still be read.
+                using (FileStream fs = new FileStream(ExePath + @"Resources\" + fileName, FileMode.Open, System.IO.FileAccess.Read))
                 {
                     if (fs.Length > 0)
                     {
@@ -252,6 +264,11 @@ namespace DraroNia
             }
             catch (FileNotFoundException)
             {
+                subFlag = false;
+            }
+            catch (UnauthorizedAccessException)
+            {
+                // A write-protected program folder without Resources cannot get one.
                 subFlag = false;
             }
 
@@ -320,10 +337,10 @@ namespace DraroNia
                 writeLines += ((int)CurrentScene).ToString() + '\n';
                 for (int i = 0; i < 4; i++)
                 {
-                    writeLines += customSliderValue[i][0].ToString() + ',';
-                    writeLines += customSliderValue[i][1].ToString() + ',';
-                    writeLines += customSliderValue[i][2].ToString() + ',';
-                    writeLines += customSliderValue[i][3].ToString() + ',';
+                    writeLines += customSliderValue[i][0].ToString(CultureInfo.InvariantCulture) + ',';
+                    writeLines += customSliderValue[i][1].ToString(CultureInfo.InvariantCulture) + ',';
+                    writeLines += customSliderValue[i][2].ToString(CultureInfo.InvariantCulture) + ',';
+                    writeLines += customSliderValue[i][3].ToString(CultureInfo.InvariantCulture) + ',';
                 }
                 writeLines += '\n';
                 writeLines += ((int)customRGBSelection).ToString() + '\n';
@@ -381,9 +398,11 @@ namespace DraroNia
             Process[] processList = Process.GetProcessesByName(currentProcess.ProcessName);
             foreach (Process p in processList)
             {
-                // Only a process running the same executable path, and not this process itself,
-                // counts as another instance. A copy started from a different folder does not.
-                if (p.MainModule.FileName == currentProcess.MainModule.FileName && p.Id != currentProcess.Id && Assembly.GetExecutingAssembly().Location.Replace("/", "\\") == p.MainModule.FileName)
+                // Only a process in this session running the same executable path, and not this
+                // process itself, counts as another instance. A copy started from a different
+                // folder does not, and another user's process, whose module cannot be read, is
+                // skipped before it is asked.
+                if (p.SessionId == currentProcess.SessionId && p.MainModule.FileName == currentProcess.MainModule.FileName && p.Id != currentProcess.Id && Assembly.GetExecutingAssembly().Location.Replace("/", "\\") == p.MainModule.FileName)
                 {
                     return p;
                 }

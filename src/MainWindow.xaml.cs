@@ -63,13 +63,13 @@ namespace DraroNia {
 							storyboard.Begin();
 						}
 					}else {
-						// When the clicked scene is already the preview, flag stays false and the
-						// show animation is not replayed.
-						bool flag = true;
+						// When the clicked scene is already the preview, the show animation is not
+						// replayed.
+						bool playShowAnimation = true;
 
 						if (parameter.Equals("Custom")) {
 							if (this.previewScene == SceneSelection.CUSTOM) {
-								flag = false;
+								playShowAnimation = false;
 							}
 							this.previewScene = SceneSelection.CUSTOM;
 
@@ -89,7 +89,7 @@ namespace DraroNia {
 
 							if (parameter.Equals("Cinema")) {
 								if (this.previewScene == SceneSelection.CINEMA) {
-									flag = false;
+									playShowAnimation = false;
 								}
 								this.previewScene = SceneSelection.CINEMA;
 
@@ -98,7 +98,7 @@ namespace DraroNia {
 							}
 							if (parameter.Equals("EyeCare")) {
 								if (this.previewScene == SceneSelection.EYECARE) {
-									flag = false;
+									playShowAnimation = false;
 								}
 								this.previewScene = SceneSelection.EYECARE;
 
@@ -107,7 +107,7 @@ namespace DraroNia {
 							}
 							if (parameter.Equals("Gaming")) {
 								if (this.previewScene == SceneSelection.GAMING) {
-									flag = false;
+									playShowAnimation = false;
 								}
 								this.previewScene = SceneSelection.GAMING;
 
@@ -116,7 +116,7 @@ namespace DraroNia {
 							}
 						}
 
-						if (flag) {
+						if (playShowAnimation) {
 							Storyboard showExtend = FindResource("showExtend") as Storyboard;
 							Timeline thisClone = showExtend.Children[0].Clone();
 							Timeline gridMainClone = showExtend.Children[1].Clone();

@@ -183,7 +183,7 @@ namespace DraroNia
             String lang = Thread.CurrentThread.CurrentCulture.ToString();
             // Takes the two-letter language code, e.g. "fr-FR" gives "fr". Only zh-CN is looked up
             // by its full name.
-            String tlangs = lang.Substring(0, 2);
+            String twoLetterLang = lang.Substring(0, 2);
             ResourceDictionary dict = new ResourceDictionary();
             if (lang.Equals("zh-CN"))
             {
@@ -193,7 +193,7 @@ namespace DraroNia
             {
                 try
                 {
-                    dict.Source = new Uri("Langs\\Strings." + tlangs + ".xaml", UriKind.Relative);
+                    dict.Source = new Uri("Langs\\Strings." + twoLetterLang + ".xaml", UriKind.Relative);
                 }
                 catch (Exception)
                 {
